@@ -13,15 +13,10 @@ static class Program
 {
     static int Main(string[] args)
     {
-        if (args.Length != 3)
-        {
-            Console.WriteLine("usage: <EndProcess|PutInStorage|DeleteProcess|OverRuling|OverRuled|Transferring|Transfered|TurnOvering|TurnOvered> <operation type> <process id>");
-            return 2;
-        }
         SaleStoreProInst plugin = new SaleStoreProInst();
         IWorkFlowProInstDataAction process = plugin;
         IWorkFlowActInstDataAction act = plugin;
-        Func<ProInst, bool> handler = args[0] switch
+        Func<ProInst, bool> handler = args.Length != 3 ? null : args[0] switch
         {
             "EndProcess" => process.EndProcess,
             "PutInStorage" => process.PutInStorage,
@@ -32,8 +27,13 @@ static class Program
             "Transfered" => act.Transfered,
             "TurnOvering" => act.TurnOvering,
             "TurnOvered" => act.TurnOvered,
-            _ => throw new ArgumentException("unknown handler: " + args[0])
+            _ => null
         };
+        if (handler == null)
+        {
+            Console.WriteLine("usage: <EndProcess|PutInStorage|DeleteProcess|OverRuling|OverRuled|Transferring|Transfered|TurnOvering|TurnOvered> <operation type> <process id>");
+            return 2;
+        }
         using (Transaction transaction = new Transaction(Environment.GetEnvironmentVariable("SALESTORE_DB") ??
             "Host=localhost;Database=salestore;Username=salestore;Password=salestore"))
         {
