@@ -112,10 +112,9 @@ namespace SuperMap.RealEstate.SaleStore.Plugins
                                 MAX(A.COMMODITY_BARCODE) AS COMMODITY_BARCODE,
                                 SUM(A.SURPLUS_STOCK) AS OVERPLUSCOUNT 
                             FROM 
-                                SELLER_STORAGE.T_GOODSSTOCK A,
-                                SELLER_RUNNING.T_GOODSDELIVERDETAIL B 
+                                SELLER_STORAGE.T_GOODSSTOCK A 
                             WHERE 
-                                A.GOODSSTOCK_ID = B.GOODSSTOCK_ID AND B.SALESTOREPROINST_ID = {0} 
+                                A.GOODSSTOCK_ID IN (SELECT B.GOODSSTOCK_ID FROM SELLER_RUNNING.T_GOODSDELIVERDETAIL B WHERE B.SALESTOREPROINST_ID = {0}) 
                             GROUP BY 
                                 A.SELLER_ID,A.WAREHOUSE_ID,A.SELLERCOMMODITY_ID", ((SuperMap.RealEstate.SaleStore.Running.References.SALESTOREPROINST)_SALESTOREPROINST).SALESTOREPROINST_ID), null);                        
                         // Copies each pending delivery detail into storage with quantities and
@@ -238,8 +237,8 @@ namespace SuperMap.RealEstate.SaleStore.Plugins
                             // Creates a back row for stock items that have none yet. The counts
                             // and costs are taken from the negated archived detail, the other
                             // counts start at 0, and REASON_TYPE is set to 3000. The ID comes from
-                            // SEQ_GOODSSTOCK_BACK. If several detail rows of this process point to
-                            // the same stock item, each one adds its own row.
+                            // SEQ_GOODSSTOCK_BACK. Detail rows of this process that point to the
+                            // same stock item are summed into one row.
                             s = @"INSERT INTO SELLER_STORAGE.T_GOODSSTOCK_BACK (
                                     GOODSSTOCK_BACK_ID,GOODSSTOCK_ID,GOODSSTOCK_CODE,RECEIVE_ID,SELLERCOMMODITY_ID,COMMODITY_CODE,
                                     COMMODITY_BARCODE,COMMODITY_BOXCODE,COMMODITY_NAME,COMMODITY_RULE,COMMODITY_WEIGHT,
@@ -258,7 +257,8 @@ namespace SuperMap.RealEstate.SaleStore.Plugins
                                     B.GUARANTEE_MONTHS,B.SUPPLIER_ID,B.SUPPLIER_NAME,B.SELLER_ID,
                                     B.GOODSSTOCK_STATE,B.GOODSSTOCK_DESC,B.WAREHOUSE_ID,B.WAREHOUSE_NAME,3000 
                                 FROM 
-                                    SELLER_STORAGE.T_GOODSDELIVERDETAIL A,SELLER_STORAGE.T_GOODSSTOCK B 
+                                    (SELECT GOODSSTOCK_ID,SALESTOREPROINST_ID,SUM(DELIVER_TOTALCOUNT) AS DELIVER_TOTALCOUNT,SUM(DELIVER_TAXCOST) AS DELIVER_TAXCOST,
+                                        SUM(DELIVER_COST) AS DELIVER_COST FROM SELLER_STORAGE.T_GOODSDELIVERDETAIL GROUP BY GOODSSTOCK_ID,SALESTOREPROINST_ID) A,SELLER_STORAGE.T_GOODSSTOCK B 
                                 WHERE 
                                     NOT EXISTS (SELECT 1 FROM SELLER_STORAGE.T_GOODSSTOCK_BACK C WHERE B.GOODSSTOCK_ID = C.GOODSSTOCK_ID) AND 
                                     A.GOODSSTOCK_ID = B.GOODSSTOCK_ID AND A.SALESTOREPROINST_ID = " + ((SuperMap.RealEstate.SaleStore.Running.References.SALESTOREPROINST)_SALESTOREPROINST).SALESTOREPROINST_ID;

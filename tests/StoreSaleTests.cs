@@ -82,6 +82,21 @@ namespace SaleStore.Tests
         }
 
         [Fact]
+        public void J3_PutInStorageSumsTwoDetailsOfOneStockItem()
+        {
+            SetUp(351, true);
+            Db.Execute(@"INSERT INTO SELLER_RUNNING.T_GOODSDELIVERDETAIL (GOODSDELIVERDETAIL_ID, GOODSDELIVER_ID, GOODSSTOCK_ID,
+                DELIVER_COUNT, DELIVER_TOTALCOUNT, DELIVER_PRICE, DELIVER_SELLPRICE, SALESTOREPROINST_ID) VALUES (353, 351, 352, 6, 6, 12, 18, 351)");
+
+            Assert.True(Db.Run(p => p.PutInStorage, 200300, 5351));
+
+            // the stock log holds stock 352's 30 once, and its new back row sums both details (4 + 6 at 2.00 and 1.50)
+            Assert.Equal("30", Db.Value("SELECT string_agg(OVERPLUSCOUNT::text, ',') FROM SELLER_STORAGE.T_STOCKLOG WHERE SELLERCOMMODITY_ID = 352"));
+            Assert.Equal("10 10 20.00 15.00", Db.Value(@"SELECT string_agg(concat_ws(' ', TOTAL_COUNT, SURPLUS_STOCK, SURPLUS_TAXPRICE,
+                SURPLUS_PRICE), '; ') FROM SELLER_STORAGE.T_GOODSSTOCK_BACK WHERE GOODSSTOCK_ID = 352"));
+        }
+
+        [Fact]
         public void J3_PutInStorageWithoutNextIdLeavesTheSellerAlone()
         {
             SetUp(311, false);
