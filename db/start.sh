@@ -9,7 +9,11 @@ if ! ls /usr/lib/postgresql/*/bin/postgres >/dev/null 2>&1; then
 fi
 version=$(ls /usr/lib/postgresql | sort -n | tail -n 1)
 pg_lsclusters -h | grep -q "^$version main" || pg_createcluster "$version" main
-pg_lsclusters -h | grep -q "^$version main .* online" || pg_ctlcluster "$version" main start
+if ! pg_lsclusters -h | grep -q "^$version main .* online"; then
+    # A socket lock left by a server that no longer runs (the machine stopped with it) blocks the start.
+    pgrep -x postgres >/dev/null || rm -f /var/run/postgresql/.s.PGSQL.*.lock
+    pg_ctlcluster "$version" main start
+fi
 su postgres -c "psql -q -v ON_ERROR_STOP=1" <<'SQL'
 SELECT 'CREATE ROLE salestore LOGIN PASSWORD ''salestore''' WHERE NOT EXISTS (SELECT FROM pg_roles WHERE rolname = 'salestore') \gexec
 SELECT 'CREATE DATABASE salestore OWNER salestore' WHERE NOT EXISTS (SELECT FROM pg_database WHERE datname = 'salestore') \gexec
