@@ -3,18 +3,18 @@ using Xunit;
 namespace SaleStore.Tests
 {
     /// <summary>
-    /// J1 and J2: receive (200100) and prepare (200200) processes are archived, then ended or deleted.
+    /// Receive (200100) and prepare (200200) processes are archived, then ended or deleted.
     /// </summary>
     public class ArchiveTests
     {
         [Fact]
-        public void J1_ReceiveProcessIsArchivedThenEnded()
+        public void ReceiveProcessIsArchivedThenEnded()
         {
             ArchiveThenRemove(200100, 101, "T_RECEIVECOMMODITY", "RECEIVECOMMODITY_ID", "RECEIVE_COUNT", 204000, 4000, false);
         }
 
         [Fact]
-        public void J2_PrepareProcessIsArchivedThenDeleted()
+        public void PrepareProcessIsArchivedThenDeleted()
         {
             ArchiveThenRemove(200200, 201, "T_PREPARECOMMODITY", "PREPARECOMMODITY_ID", "PREPARECOUNT", 202000, 2000, true);
         }

@@ -8,13 +8,13 @@ using Xunit;
 namespace SaleStore.Tests
 {
     /// <summary>
-    /// J7 to J10: the act hooks, the lookup of the running record, the approval helpers and the
+    /// The act hooks, the lookup of the running record, the approval helpers and the
     /// handlers' errors.
     /// </summary>
     public class CommonTests
     {
         [Fact]
-        public void J7_ActHooksLetTheStepGoAhead()
+        public void ActHooksLetTheStepGoAhead()
         {
             IWorkFlowActInstDataAction act = new SaleStoreProInst();
             ProInst proInst = Db.ProInst(200100, 5999, null);
@@ -24,7 +24,7 @@ namespace SaleStore.Tests
         }
 
         [Fact]
-        public void J8_LookupFindsTheRunningRecordAndAnUnknownProcessThrows()
+        public void LookupFindsTheRunningRecordAndAnUnknownProcessThrows()
         {
             Db.Execute("INSERT INTO SALESTORE_RUNNING.T_SALESTOREPROINST VALUES (501, 5501, NULL, NULL)");
             SaleStoreProInst plugin = new SaleStoreProInst();
@@ -43,7 +43,7 @@ namespace SaleStore.Tests
         }
 
         [Fact]
-        public void J9_ApprovalsAreCopiedIntoStorageThenDeleted()
+        public void ApprovalsAreCopiedIntoStorageThenDeleted()
         {
             Db.Execute(@"INSERT INTO SALESTORE_RUNNING.T_SALESTOREPROINST VALUES (511, 5511, NULL, NULL);
                 INSERT INTO SALESTORE_RUNNING.T_APPROVED VALUES (511, 511), (512, 511)");
@@ -61,7 +61,7 @@ namespace SaleStore.Tests
         }
 
         [Fact]
-        public void J10_AnOperationTypeWithNoCaseThrowsAndChangesNothing()
+        public void AnOperationTypeWithNoCaseThrowsAndChangesNothing()
         {
             Db.Execute(@"INSERT INTO SALESTORE_RUNNING.T_SALESTOREPROINST VALUES (521, 5521, NULL, NULL);
                 INSERT INTO SALESTORE_RUNNING.T_APPROVED VALUES (521, 521)");
@@ -75,7 +75,7 @@ namespace SaleStore.Tests
         }
 
         [Fact]
-        public void J10_AFailedArchiveRollsBackAndItsMessagesAddUp()
+        public void AFailedArchiveRollsBackAndItsMessagesAddUp()
         {
             Db.Execute(@"INSERT INTO SALESTORE_RUNNING.T_SALESTOREPROINST VALUES (531, 5531, NULL, NULL);
                 INSERT INTO SALESTORE_STORAGE.T_SALESTOREPROINST VALUES (531, 5531, NULL, NULL)");

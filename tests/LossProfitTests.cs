@@ -3,7 +3,7 @@ using Xunit;
 namespace SaleStore.Tests
 {
     /// <summary>
-    /// J5 and J6: loss/profit processes (200301) change the shops' stock unless a completed stock
+    /// Loss/profit processes (200301) change the shops' stock unless a completed stock
     /// check of the shop came after them.
     /// </summary>
     public class LossProfitTests
@@ -30,7 +30,7 @@ namespace SaleStore.Tests
         }
 
         [Fact]
-        public void J5_PutInStorageChangesStockUnlessALaterCompletedCheckOfTheShop()
+        public void PutInStorageChangesStockUnlessALaterCompletedCheckOfTheShop()
         {
             // 401: no check; 402: a completed check after; 403: only checks that do not count; 404: a
             // completed check on the same day; 405: its stock row is gone
@@ -51,7 +51,7 @@ namespace SaleStore.Tests
         }
 
         [Fact]
-        public void J6_EndRemovesTheRunningRowsAndDeleteAlsoReleasesTheStock()
+        public void EndRemovesTheRunningRowsAndDeleteAlsoReleasesTheStock()
         {
             SetUp(411, 1);
             SetUp(421, 1);

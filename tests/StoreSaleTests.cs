@@ -4,7 +4,7 @@ using Xunit;
 namespace SaleStore.Tests
 {
     /// <summary>
-    /// J3 and J4: store-sale processes (200300), whose running delivery is reversed into the seller's
+    /// Store-sale processes (200300), whose running delivery is reversed into the seller's
     /// storage when PROINT_NEXTID is set.
     /// </summary>
     public class StoreSaleTests
@@ -54,7 +54,7 @@ namespace SaleStore.Tests
         }
 
         [Fact]
-        public void J3_PutInStorageReversesTheDeliveryIntoSellerStorage()
+        public void PutInStorageReversesTheDeliveryIntoSellerStorage()
         {
             SetUp(301, true);
 
@@ -82,7 +82,7 @@ namespace SaleStore.Tests
         }
 
         [Fact]
-        public void J3_PutInStorageSumsTwoDetailsOfOneStockItem()
+        public void PutInStorageSumsTwoDetailsOfOneStockItem()
         {
             SetUp(351, true);
             Db.Execute(@"INSERT INTO SELLER_RUNNING.T_GOODSDELIVERDETAIL (GOODSDELIVERDETAIL_ID, GOODSDELIVER_ID, GOODSSTOCK_ID,
@@ -97,7 +97,7 @@ namespace SaleStore.Tests
         }
 
         [Fact]
-        public void J3_PutInStorageWithoutNextIdLeavesTheSellerAlone()
+        public void PutInStorageWithoutNextIdLeavesTheSellerAlone()
         {
             SetUp(311, false);
 
@@ -108,7 +108,7 @@ namespace SaleStore.Tests
         }
 
         [Fact]
-        public void J3_PutInStorageThatFailsRollsEverythingBack()
+        public void PutInStorageThatFailsRollsEverythingBack()
         {
             SetUp(321, true);
             Db.Execute("INSERT INTO SALESTORE_STORAGE.T_SALESTOREPROINST VALUES (321, 5321, 1, NULL)");
@@ -122,7 +122,7 @@ namespace SaleStore.Tests
         }
 
         [Fact]
-        public void J4_EndAndDeleteRemoveTheDeliveriesOnlyWithNextId()
+        public void EndAndDeleteRemoveTheDeliveriesOnlyWithNextId()
         {
             SetUp(331, true);
             SetUp(341, false);
