@@ -4,9 +4,6 @@ namespace SuperMap.RealEstate.SaleStore.Plugins
 	using System.Data;
 	
 	using SuperMap.RealEstate;
-	
-	using SYSTEM=System;
-	using SystemData = System.Data;
 
 	using GARNETO.Common.Common;
 	using SuperMap.RealEstate.WorkFlow.Instance.Interface;
@@ -48,18 +45,18 @@ namespace SuperMap.RealEstate.SaleStore.Plugins
                 }
                 // Pending delivery rows are removed only when PROINT_NEXTID is set. Otherwise they
                 // are left in place.
-                if (((SuperMap.RealEstate.SaleStore.Running.References.SALESTOREPROINST)_SALESTOREPROINST).PROINT_NEXTID != null)
+                if (_SALESTOREPROINST.PROINT_NEXTID != null)
                 {
                     // Built from the process object, so these deletes run through the same
                     // business context as the deletes of the process's own records.
                     SuperMap.RealEstate.Seller.Running.Business.GOODSDELIVER GOODSDELIVERBusiness = new SuperMap.RealEstate.Seller.Running.Business.GOODSDELIVER(_SALESTOREPROINST);
                     //2, 删除待存储商品信息
-                    GOODSDELIVERBusiness.ExecuteNonQuery("DELETE FROM SELLER_RUNNING.T_GOODSDELIVER WHERE SALESTOREPROINST_ID = " + ((SuperMap.RealEstate.SaleStore.Running.References.SALESTOREPROINST)_SALESTOREPROINST).SALESTOREPROINST_ID);
-                    GOODSDELIVERBusiness.ExecuteNonQuery("DELETE FROM SELLER_RUNNING.T_GOODSDELIVERDETAIL WHERE SALESTOREPROINST_ID = " + ((SuperMap.RealEstate.SaleStore.Running.References.SALESTOREPROINST)_SALESTOREPROINST).SALESTOREPROINST_ID);
+                    GOODSDELIVERBusiness.ExecuteNonQuery("DELETE FROM SELLER_RUNNING.T_GOODSDELIVER WHERE SALESTOREPROINST_ID = " + _SALESTOREPROINST.SALESTOREPROINST_ID);
+                    GOODSDELIVERBusiness.ExecuteNonQuery("DELETE FROM SELLER_RUNNING.T_GOODSDELIVERDETAIL WHERE SALESTOREPROINST_ID = " + _SALESTOREPROINST.SALESTOREPROINST_ID);
                 }
                 //3, 删除其它相关信息
-                _SALESTOREPROINST.ExecuteNonQuery("DELETE FROM SALESTORE_RUNNING.T_BACKCOMMODITY WHERE SALESTOREPROINST_ID = " + ((SuperMap.RealEstate.SaleStore.Running.References.SALESTOREPROINST)_SALESTOREPROINST).SALESTOREPROINST_ID);
-                _SALESTOREPROINST.ExecuteNonQuery("DELETE FROM SALESTORE_RUNNING.T_APPROVED WHERE SALESTOREPROINST_ID = " + ((SuperMap.RealEstate.SaleStore.Running.References.SALESTOREPROINST)_SALESTOREPROINST).SALESTOREPROINST_ID);
+                _SALESTOREPROINST.ExecuteNonQuery("DELETE FROM SALESTORE_RUNNING.T_BACKCOMMODITY WHERE SALESTOREPROINST_ID = " + _SALESTOREPROINST.SALESTOREPROINST_ID);
+                _SALESTOREPROINST.ExecuteNonQuery("DELETE FROM SALESTORE_RUNNING.T_APPROVED WHERE SALESTOREPROINST_ID = " + _SALESTOREPROINST.SALESTOREPROINST_ID);
                 //2, 删除当前节点
                 _SALESTOREPROINST.Delete();
                 return true;
@@ -93,11 +90,11 @@ namespace SuperMap.RealEstate.SaleStore.Plugins
                 // Delivery records are touched only when PROINT_NEXTID is set. With it null, the
                 // stock steps are skipped and only the logs, the returns, the approvals and the
                 // process itself are archived.
-                if (((SuperMap.RealEstate.SaleStore.Running.References.SALESTOREPROINST)_SALESTOREPROINST).PROINT_NEXTID != null)
+                if (_SALESTOREPROINST.PROINT_NEXTID != null)
                 {
                     //5, 更新商品库存和库存日志表(入库操作)
                     SuperMap.RealEstate.Seller.Running.Business.GOODSDELIVER GOODSDELIVERBusiness = new SuperMap.RealEstate.Seller.Running.Business.GOODSDELIVER(_SALESTOREPROINST);
-                    GOODSDELIVERBusiness.AddSearchParameter("SALESTOREPROINST_ID", ((SuperMap.RealEstate.SaleStore.Running.References.SALESTOREPROINST)_SALESTOREPROINST).SALESTOREPROINST_ID);
+                    GOODSDELIVERBusiness.AddSearchParameter("SALESTOREPROINST_ID", _SALESTOREPROINST.SALESTOREPROINST_ID);
                     // If Search finds no delivery for this process, every stock, delivery and
                     // back-row step is skipped.
                     if (GOODSDELIVERBusiness.Search())
@@ -116,7 +113,7 @@ namespace SuperMap.RealEstate.SaleStore.Plugins
                             WHERE 
                                 A.GOODSSTOCK_ID IN (SELECT B.GOODSSTOCK_ID FROM SELLER_RUNNING.T_GOODSDELIVERDETAIL B WHERE B.SALESTOREPROINST_ID = {0}) 
                             GROUP BY 
-                                A.SELLER_ID,A.WAREHOUSE_ID,A.SELLERCOMMODITY_ID", ((SuperMap.RealEstate.SaleStore.Running.References.SALESTOREPROINST)_SALESTOREPROINST).SALESTOREPROINST_ID), null);                        
+                                A.SELLER_ID,A.WAREHOUSE_ID,A.SELLERCOMMODITY_ID", _SALESTOREPROINST.SALESTOREPROINST_ID), null);                        
                         // Copies each pending delivery detail into storage with quantities and
                         // prices negated, so the stored row reverses the original delivery. Costs
                         // are recomputed from the stock row's current moving prices rather than
@@ -150,7 +147,7 @@ namespace SuperMap.RealEstate.SaleStore.Plugins
                                 A.COMMODITY_STATE,A.GOODSDELIVER_TYPE,A.GOODSTYPE_NAME,A.PURCHASE_PATTERN,A.BACKCOMMODITY_ID,A.SALESTOREPROINST_ID 
                             FROM 
                                 SELLER_RUNNING.T_GOODSDELIVERDETAIL A,SELLER_STORAGE.T_GOODSSTOCK B 
-                            WHERE A.GOODSSTOCK_ID = B.GOODSSTOCK_ID AND A.SALESTOREPROINST_ID = " + ((SuperMap.RealEstate.SaleStore.Running.References.SALESTOREPROINST)_SALESTOREPROINST).SALESTOREPROINST_ID);
+                            WHERE A.GOODSSTOCK_ID = B.GOODSSTOCK_ID AND A.SALESTOREPROINST_ID = " + _SALESTOREPROINST.SALESTOREPROINST_ID);
 
                         // One storage header per running delivery. The amounts are the negated
                         // sums of its detail prices, DELIVER_STATE is fixed at 4000, and
@@ -183,10 +180,10 @@ namespace SuperMap.RealEstate.SaleStore.Plugins
 	                            A.GOODSDELIVER_STAFFTEL,A.PRICE_TYPE,A.DISPLAY_TAXFEE,A.DISPLAY_FEE,A.SUPPLIER_ID,A.SUPPLIER_NAME,
 	                            A.SERVERPARTSHOP_ID,A.DELIVER_DATE,A.DELIVER_TYPE,A.DELIVER_STATE,A.DELIVER_VALID,
 	                            A.BILL_TYPE,A.BILL_STATE,A.STAFF_ID,A.SELLER_ID,A.GOODSDELIVER_DESC,A.WAREHOUSE_ID,A.WAREHOUSE_NAME,
-	                            A.PRINT_COUNT,A.STAFF_NAME,A.OPERATE_DATE", ((SuperMap.RealEstate.SaleStore.Running.References.SALESTOREPROINST)_SALESTOREPROINST).SALESTOREPROINST_ID), null);
+	                            A.PRINT_COUNT,A.STAFF_NAME,A.OPERATE_DATE", _SALESTOREPROINST.SALESTOREPROINST_ID), null);
 
                         //库存日志
-                        SuperMap.RealEstate.Seller.Storage.Business.STOCKLOG.AddStockLog(GOODSDELIVERBusiness.Transaction, 9000, (int)((SuperMap.RealEstate.Seller.Running.References.GOODSDELIVER)GOODSDELIVERBusiness).GOODSDELIVER_ID, DT);
+                        SuperMap.RealEstate.Seller.Storage.Business.STOCKLOG.AddStockLog(GOODSDELIVERBusiness.Transaction, 9000, (int)GOODSDELIVERBusiness.GOODSDELIVER_ID, DT);
                         //统计信息修改
                         GOODSDELIVERBusiness.ExecuteNonQuery(string.Format(@"UPDATE SELLER_STORAGE.T_GOODSSTOCK A 
                             SET (OTHER_COUNT,GOODSSTOCK_STATE) = (
@@ -197,7 +194,7 @@ namespace SuperMap.RealEstate.SaleStore.Plugins
                                     SELLER_RUNNING.T_GOODSDELIVERDETAIL B 
                                 WHERE A.GOODSSTOCK_ID = B.GOODSSTOCK_ID AND B.SALESTOREPROINST_ID = {0}) 
                             WHERE EXISTS (SELECT 1 FROM SELLER_RUNNING.T_GOODSDELIVERDETAIL B WHERE A.GOODSSTOCK_ID = B.GOODSSTOCK_ID AND 
-                                B.SALESTOREPROINST_ID = {0})", ((SuperMap.RealEstate.SaleStore.Running.References.SALESTOREPROINST)_SALESTOREPROINST).SALESTOREPROINST_ID), null);
+                                B.SALESTOREPROINST_ID = {0})", _SALESTOREPROINST.SALESTOREPROINST_ID), null);
                         
                         // This branch and the next one split the archived detail rows by whether
                         // their stock item already has a T_GOODSSTOCK_BACK row. The first reduces
@@ -205,7 +202,7 @@ namespace SuperMap.RealEstate.SaleStore.Plugins
                         // this order: once the insert has run, every item would have a back row
                         // and the update would apply to the new rows as well.
                         if (GOODSDELIVERBusiness.ExecuteDataTable(@"SELECT 1 FROM SELLER_STORAGE.T_GOODSDELIVERDETAIL A,SELLER_STORAGE.T_GOODSSTOCK_BACK C 
-                            WHERE A.GOODSSTOCK_ID = C.GOODSSTOCK_ID AND A.SALESTOREPROINST_ID = " + ((SuperMap.RealEstate.SaleStore.Running.References.SALESTOREPROINST)_SALESTOREPROINST).SALESTOREPROINST_ID,null).Rows.Count > 0)
+                            WHERE A.GOODSSTOCK_ID = C.GOODSSTOCK_ID AND A.SALESTOREPROINST_ID = " + _SALESTOREPROINST.SALESTOREPROINST_ID,null).Rows.Count > 0)
                         {
                             // Subtracts the summed delivered count and costs from each matching
                             // back row. The moving prices are refreshed from the live stock row.
@@ -226,13 +223,13 @@ namespace SuperMap.RealEstate.SaleStore.Plugins
                                         A.SALESTOREPROINST_ID = {0} 
                                     GROUP BY B.MOVING_AVERAGEPRICE,B.MOVING_PURCHASEPRICE) 
                                 WHERE EXISTS (SELECT 1 FROM SELLER_STORAGE.T_GOODSDELIVERDETAIL A WHERE A.GOODSSTOCK_ID = C.GOODSSTOCK_ID AND 
-                                    A.SALESTOREPROINST_ID = {0})", ((SuperMap.RealEstate.SaleStore.Running.References.SALESTOREPROINST)_SALESTOREPROINST).SALESTOREPROINST_ID);
+                                    A.SALESTOREPROINST_ID = {0})", _SALESTOREPROINST.SALESTOREPROINST_ID);
                             GOODSDELIVERBusiness.ExecuteNonQuery(s, null);
                         }
 
                         if (GOODSDELIVERBusiness.ExecuteDataTable(@"SELECT 1 FROM SELLER_STORAGE.T_GOODSDELIVERDETAIL A 
                             WHERE NOT EXISTS (SELECT 1 FROM SELLER_STORAGE.T_GOODSSTOCK_BACK C WHERE A.GOODSSTOCK_ID = C.GOODSSTOCK_ID) AND 
-                                A.SALESTOREPROINST_ID = " + ((SuperMap.RealEstate.SaleStore.Running.References.SALESTOREPROINST)_SALESTOREPROINST).SALESTOREPROINST_ID, null).Rows.Count > 0)                        
+                                A.SALESTOREPROINST_ID = " + _SALESTOREPROINST.SALESTOREPROINST_ID, null).Rows.Count > 0)                        
                         {
                             // Creates a back row for stock items that have none yet. The counts
                             // and costs are taken from the negated archived detail, the other
@@ -261,27 +258,27 @@ namespace SuperMap.RealEstate.SaleStore.Plugins
                                         SUM(DELIVER_COST) AS DELIVER_COST FROM SELLER_STORAGE.T_GOODSDELIVERDETAIL GROUP BY GOODSSTOCK_ID,SALESTOREPROINST_ID) A,SELLER_STORAGE.T_GOODSSTOCK B 
                                 WHERE 
                                     NOT EXISTS (SELECT 1 FROM SELLER_STORAGE.T_GOODSSTOCK_BACK C WHERE B.GOODSSTOCK_ID = C.GOODSSTOCK_ID) AND 
-                                    A.GOODSSTOCK_ID = B.GOODSSTOCK_ID AND A.SALESTOREPROINST_ID = " + ((SuperMap.RealEstate.SaleStore.Running.References.SALESTOREPROINST)_SALESTOREPROINST).SALESTOREPROINST_ID;
+                                    A.GOODSSTOCK_ID = B.GOODSSTOCK_ID AND A.SALESTOREPROINST_ID = " + _SALESTOREPROINST.SALESTOREPROINST_ID;
                             GOODSDELIVERBusiness.ExecuteNonQuery(s, null);
                         }
                     }
                 }
 
                 //6, 门店销售流水账
-                BusinessHelper.RecordBusinessLog(WorkFlowProInst.Transaction, 203000, (int)((SuperMap.RealEstate.SaleStore.Running.References.SALESTOREPROINST)_SALESTOREPROINST).SALESTOREPROINST_ID, "T_SALESTOREPROINST", "SALESTORE_STORAGE", "", 0, 0);
+                BusinessHelper.RecordBusinessLog(WorkFlowProInst.Transaction, 203000, (int)_SALESTOREPROINST.SALESTOREPROINST_ID, "T_SALESTOREPROINST", "SALESTORE_STORAGE", "", 0, 0);
                 //门店销售库存流水账                
-                new SuperMap.RealEstate.SaleStore.Storage.Business.STOCKLOG(_SALESTOREPROINST).AddStockLog(3000, (int)((SuperMap.RealEstate.SaleStore.Running.References.SALESTOREPROINST)_SALESTOREPROINST).SALESTOREPROINST_ID, null);
+                new SuperMap.RealEstate.SaleStore.Storage.Business.STOCKLOG(_SALESTOREPROINST).AddStockLog(3000, (int)_SALESTOREPROINST.SALESTOREPROINST_ID, null);
                 //8，归档 退柜商品表
-                s = "INSERT INTO SALESTORE_STORAGE.T_BACKCOMMODITY (\r\n                        BACKCOMMODITY_ID,SERVERPARTSTOCK_ID,SALESTOREPROINST_ID,COMMODITY_NAME,COMMODITY_CODE,\r\n                        COMMODITY_BARCODE,BACK_COUNT,COMMODITY_ID,BACK_DATE,SUPPLIER_ID,PURCHASE_TAXPRICE,PURCHASE_PRICE,\r\n                        BACKTAXPRICE,BACKPRICE,BACK_DESC,BACK_SELLPRICE,BACK_SELLTAXPRICE,SELLPRICE,SELLTAXPRICE,\r\n                        SERVERPART_ID,SERVERPART_NAME,SERVERPARTSHOP_ID,SHOPNAME,SUPPLIER_NAME,DUTY_PARAGRAPH,\r\n                        RTCOMMODITY_ID,RTCOMMODITY_NAME,RTCOMMODITY_BARCODE,RTCOMMODITY_RULE,\r\n                        RTCOMMODITY_CODE,RTBACK_COUNT,RTPURCHASE_TAXPRICE,RTPURCHASE_PRICE) \r\n                    SELECT BACKCOMMODITY_ID,SERVERPARTSTOCK_ID,SALESTOREPROINST_ID,COMMODITY_NAME,COMMODITY_CODE,\r\n                        COMMODITY_BARCODE,BACK_COUNT,COMMODITY_ID,BACK_DATE,SUPPLIER_ID,PURCHASE_TAXPRICE,PURCHASE_PRICE,\r\n                        BACKTAXPRICE,BACKPRICE,BACK_DESC,BACK_SELLPRICE,BACK_SELLTAXPRICE,SELLPRICE,SELLTAXPRICE,\r\n                        SERVERPART_ID,SERVERPART_NAME,SERVERPARTSHOP_ID,SHOPNAME,SUPPLIER_NAME,DUTY_PARAGRAPH,\r\n                        RTCOMMODITY_ID,RTCOMMODITY_NAME,RTCOMMODITY_BARCODE,RTCOMMODITY_RULE,\r\n                        RTCOMMODITY_CODE,RTBACK_COUNT,RTPURCHASE_TAXPRICE,RTPURCHASE_PRICE \r\n                    FROM SALESTORE_RUNNING.T_BACKCOMMODITY \r\n                    WHERE SALESTOREPROINST_ID = " + ((SuperMap.RealEstate.SaleStore.Running.References.SALESTOREPROINST)_SALESTOREPROINST).SALESTOREPROINST_ID;
+                s = "INSERT INTO SALESTORE_STORAGE.T_BACKCOMMODITY (\r\n                        BACKCOMMODITY_ID,SERVERPARTSTOCK_ID,SALESTOREPROINST_ID,COMMODITY_NAME,COMMODITY_CODE,\r\n                        COMMODITY_BARCODE,BACK_COUNT,COMMODITY_ID,BACK_DATE,SUPPLIER_ID,PURCHASE_TAXPRICE,PURCHASE_PRICE,\r\n                        BACKTAXPRICE,BACKPRICE,BACK_DESC,BACK_SELLPRICE,BACK_SELLTAXPRICE,SELLPRICE,SELLTAXPRICE,\r\n                        SERVERPART_ID,SERVERPART_NAME,SERVERPARTSHOP_ID,SHOPNAME,SUPPLIER_NAME,DUTY_PARAGRAPH,\r\n                        RTCOMMODITY_ID,RTCOMMODITY_NAME,RTCOMMODITY_BARCODE,RTCOMMODITY_RULE,\r\n                        RTCOMMODITY_CODE,RTBACK_COUNT,RTPURCHASE_TAXPRICE,RTPURCHASE_PRICE) \r\n                    SELECT BACKCOMMODITY_ID,SERVERPARTSTOCK_ID,SALESTOREPROINST_ID,COMMODITY_NAME,COMMODITY_CODE,\r\n                        COMMODITY_BARCODE,BACK_COUNT,COMMODITY_ID,BACK_DATE,SUPPLIER_ID,PURCHASE_TAXPRICE,PURCHASE_PRICE,\r\n                        BACKTAXPRICE,BACKPRICE,BACK_DESC,BACK_SELLPRICE,BACK_SELLTAXPRICE,SELLPRICE,SELLTAXPRICE,\r\n                        SERVERPART_ID,SERVERPART_NAME,SERVERPARTSHOP_ID,SHOPNAME,SUPPLIER_NAME,DUTY_PARAGRAPH,\r\n                        RTCOMMODITY_ID,RTCOMMODITY_NAME,RTCOMMODITY_BARCODE,RTCOMMODITY_RULE,\r\n                        RTCOMMODITY_CODE,RTBACK_COUNT,RTPURCHASE_TAXPRICE,RTPURCHASE_PRICE \r\n                    FROM SALESTORE_RUNNING.T_BACKCOMMODITY \r\n                    WHERE SALESTOREPROINST_ID = " + _SALESTOREPROINST.SALESTOREPROINST_ID;
                 // Archives the return records under the named column list. The approval copy below
                 // uses SELECT *, so it relies on the running and storage T_APPROVED tables having
                 // the same columns in the same order.
                 _SALESTOREPROINST.ExecuteNonQuery(s, null);
-                s = "INSERT INTO SALESTORE_STORAGE.T_APPROVED SELECT * FROM SALESTORE_RUNNING.T_APPROVED \r\n                    WHERE SALESTOREPROINST_ID = " + ((SuperMap.RealEstate.SaleStore.Running.References.SALESTOREPROINST)_SALESTOREPROINST).SALESTOREPROINST_ID;
+                s = "INSERT INTO SALESTORE_STORAGE.T_APPROVED SELECT * FROM SALESTORE_RUNNING.T_APPROVED \r\n                    WHERE SALESTOREPROINST_ID = " + _SALESTOREPROINST.SALESTOREPROINST_ID;
                 _SALESTOREPROINST.ExecuteNonQuery(s, null);
                 //9, 将流程归档、迁移
                 SuperMap.RealEstate.SaleStore.Storage.Business.SALESTOREPROINST STORAGE = new SuperMap.RealEstate.SaleStore.Storage.Business.SALESTOREPROINST(_SALESTOREPROINST);
-                ((SuperMap.RealEstate.SaleStore.Running.References.SALESTOREPROINST)_SALESTOREPROINST).ENDDATE = DateTime.Now;
+                _SALESTOREPROINST.ENDDATE = DateTime.Now;
                 STORAGE.CopyFrom(_SALESTOREPROINST, true);
                 STORAGE.Insert();
                 return true;
@@ -315,16 +312,16 @@ namespace SuperMap.RealEstate.SaleStore.Plugins
                 }
                 // Same checks and deletions as EndProcess: pending deliveries only when
                 // PROINT_NEXTID is set, then returns, approvals and the process.
-                if (((SuperMap.RealEstate.SaleStore.Running.References.SALESTOREPROINST)_SALESTOREPROINST).PROINT_NEXTID != null)
+                if (_SALESTOREPROINST.PROINT_NEXTID != null)
                 {
                     SuperMap.RealEstate.Seller.Running.Business.GOODSDELIVER GOODSDELIVERBusiness = new SuperMap.RealEstate.Seller.Running.Business.GOODSDELIVER(_SALESTOREPROINST);
                     //2, 删除待存储商品信息
-                    GOODSDELIVERBusiness.ExecuteNonQuery("DELETE FROM SELLER_RUNNING.T_GOODSDELIVER WHERE SALESTOREPROINST_ID = " + ((SuperMap.RealEstate.SaleStore.Running.References.SALESTOREPROINST)_SALESTOREPROINST).SALESTOREPROINST_ID);
-                    GOODSDELIVERBusiness.ExecuteNonQuery("DELETE FROM SELLER_RUNNING.T_GOODSDELIVERDETAIL WHERE SALESTOREPROINST_ID = " + ((SuperMap.RealEstate.SaleStore.Running.References.SALESTOREPROINST)_SALESTOREPROINST).SALESTOREPROINST_ID);
+                    GOODSDELIVERBusiness.ExecuteNonQuery("DELETE FROM SELLER_RUNNING.T_GOODSDELIVER WHERE SALESTOREPROINST_ID = " + _SALESTOREPROINST.SALESTOREPROINST_ID);
+                    GOODSDELIVERBusiness.ExecuteNonQuery("DELETE FROM SELLER_RUNNING.T_GOODSDELIVERDETAIL WHERE SALESTOREPROINST_ID = " + _SALESTOREPROINST.SALESTOREPROINST_ID);
                 }
                 //3, 删除其它相关信息
-                _SALESTOREPROINST.ExecuteNonQuery("DELETE FROM SALESTORE_RUNNING.T_BACKCOMMODITY WHERE SALESTOREPROINST_ID = " + ((SuperMap.RealEstate.SaleStore.Running.References.SALESTOREPROINST)_SALESTOREPROINST).SALESTOREPROINST_ID);
-                _SALESTOREPROINST.ExecuteNonQuery("DELETE FROM SALESTORE_RUNNING.T_APPROVED WHERE SALESTOREPROINST_ID = " + ((SuperMap.RealEstate.SaleStore.Running.References.SALESTOREPROINST)_SALESTOREPROINST).SALESTOREPROINST_ID);
+                _SALESTOREPROINST.ExecuteNonQuery("DELETE FROM SALESTORE_RUNNING.T_BACKCOMMODITY WHERE SALESTOREPROINST_ID = " + _SALESTOREPROINST.SALESTOREPROINST_ID);
+                _SALESTOREPROINST.ExecuteNonQuery("DELETE FROM SALESTORE_RUNNING.T_APPROVED WHERE SALESTOREPROINST_ID = " + _SALESTOREPROINST.SALESTOREPROINST_ID);
                 //2, 删除当前节点
                 _SALESTOREPROINST.Delete();
                 return true;
