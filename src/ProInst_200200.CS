@@ -133,10 +133,10 @@ namespace SuperMap.RealEstate.SaleStore.Plugins
                 #endregion
 
                 // 流程状态的改变
-                SuperMap.RealEstate.SaleStore.Storage.Business.SALESTOREPROINST genSALESTOREPROINST = new SuperMap.RealEstate.SaleStore.Storage.Business.SALESTOREPROINST(_SALESTOREPROINST);
+                SuperMap.RealEstate.SaleStore.Storage.Business.SALESTOREPROINST storageSALESTOREPROINST = new SuperMap.RealEstate.SaleStore.Storage.Business.SALESTOREPROINST(_SALESTOREPROINST);
                 _SALESTOREPROINST.ENDDATE = DateTime.Now;
-                genSALESTOREPROINST.CopyFrom(_SALESTOREPROINST, true);
-                genSALESTOREPROINST.Insert();
+                storageSALESTOREPROINST.CopyFrom(_SALESTOREPROINST, true);
+                storageSALESTOREPROINST.Insert();
                 #endregion
 
                 return true;

@@ -86,7 +86,7 @@ namespace SuperMap.RealEstate.SaleStore.Plugins
                     return false;
                 }
                 #endregion
-                string s = "";
+                string sql = "";
                 // Delivery records are touched only when PROINT_NEXTID is set. With it null, the
                 // stock steps are skipped and only the logs, the returns, the approvals and the
                 // process itself are archived.
@@ -103,7 +103,7 @@ namespace SuperMap.RealEstate.SaleStore.Plugins
                         // read before any stock row is changed. It is handed to the stock log
                         // below, so it must run before the T_GOODSSTOCK update or the log would
                         // see the adjusted counts.
-                        DataTable DT = GOODSDELIVERBusiness.ExecuteDataTable(string.Format(@"SELECT 
+                        DataTable stockTable = GOODSDELIVERBusiness.ExecuteDataTable(string.Format(@"SELECT 
                                 A.SELLER_ID,A.WAREHOUSE_ID,A.SELLERCOMMODITY_ID,
                                 MAX(A.COMMODITY_NAME) AS COMMODITY_NAME,
                                 MAX(A.COMMODITY_BARCODE) AS COMMODITY_BARCODE,
@@ -183,7 +183,7 @@ namespace SuperMap.RealEstate.SaleStore.Plugins
 	                            A.PRINT_COUNT,A.STAFF_NAME,A.OPERATE_DATE", _SALESTOREPROINST.SALESTOREPROINST_ID), null);
 
                         //库存日志
-                        SuperMap.RealEstate.Seller.Storage.Business.STOCKLOG.AddStockLog(GOODSDELIVERBusiness.Transaction, 9000, (int)GOODSDELIVERBusiness.GOODSDELIVER_ID, DT);
+                        SuperMap.RealEstate.Seller.Storage.Business.STOCKLOG.AddStockLog(GOODSDELIVERBusiness.Transaction, 9000, (int)GOODSDELIVERBusiness.GOODSDELIVER_ID, stockTable);
                         //统计信息修改
                         GOODSDELIVERBusiness.ExecuteNonQuery(string.Format(@"UPDATE SELLER_STORAGE.T_GOODSSTOCK A 
                             SET (OTHER_COUNT,GOODSSTOCK_STATE) = (
@@ -208,7 +208,7 @@ namespace SuperMap.RealEstate.SaleStore.Plugins
                             // back row. The moving prices are refreshed from the live stock row.
                             // Because the sums come from the archived, already-negated details,
                             // subtracting them raises the back-row totals.
-                            s = string.Format(@"UPDATE SELLER_STORAGE.T_GOODSSTOCK_BACK C SET (TOTAL_COUNT,
+                            sql = string.Format(@"UPDATE SELLER_STORAGE.T_GOODSSTOCK_BACK C SET (TOTAL_COUNT,
                                         SURPLUS_STOCK,MOVING_AVERAGEPRICE,MOVING_PURCHASEPRICE,SURPLUS_TAXPRICE,SURPLUS_PRICE) = (
                                     SELECT 
                                         C.TOTAL_COUNT - SUM(A.DELIVER_TOTALCOUNT),
@@ -224,7 +224,7 @@ namespace SuperMap.RealEstate.SaleStore.Plugins
                                     GROUP BY B.MOVING_AVERAGEPRICE,B.MOVING_PURCHASEPRICE) 
                                 WHERE EXISTS (SELECT 1 FROM SELLER_STORAGE.T_GOODSDELIVERDETAIL A WHERE A.GOODSSTOCK_ID = C.GOODSSTOCK_ID AND 
                                     A.SALESTOREPROINST_ID = {0})", _SALESTOREPROINST.SALESTOREPROINST_ID);
-                            GOODSDELIVERBusiness.ExecuteNonQuery(s, null);
+                            GOODSDELIVERBusiness.ExecuteNonQuery(sql, null);
                         }
 
                         if (GOODSDELIVERBusiness.ExecuteDataTable(@"SELECT 1 FROM SELLER_STORAGE.T_GOODSDELIVERDETAIL A 
@@ -236,7 +236,7 @@ namespace SuperMap.RealEstate.SaleStore.Plugins
                             // counts start at 0, and REASON_TYPE is set to 3000. The ID comes from
                             // SEQ_GOODSSTOCK_BACK. Detail rows of this process that point to the
                             // same stock item are summed into one row.
-                            s = @"INSERT INTO SELLER_STORAGE.T_GOODSSTOCK_BACK (
+                            sql = @"INSERT INTO SELLER_STORAGE.T_GOODSSTOCK_BACK (
                                     GOODSSTOCK_BACK_ID,GOODSSTOCK_ID,GOODSSTOCK_CODE,RECEIVE_ID,SELLERCOMMODITY_ID,COMMODITY_CODE,
                                     COMMODITY_BARCODE,COMMODITY_BOXCODE,COMMODITY_NAME,COMMODITY_RULE,COMMODITY_WEIGHT,
                                     STORAGE_UNIT,UNIT_COUNT,STORAGE_COUNT,TOTAL_COUNT,PURCHASE_BOXPRICE,AVERAGE_PRICE,AVERAGE_PURCHASEPRICE,
@@ -259,7 +259,7 @@ namespace SuperMap.RealEstate.SaleStore.Plugins
                                 WHERE 
                                     NOT EXISTS (SELECT 1 FROM SELLER_STORAGE.T_GOODSSTOCK_BACK C WHERE B.GOODSSTOCK_ID = C.GOODSSTOCK_ID) AND 
                                     A.GOODSSTOCK_ID = B.GOODSSTOCK_ID AND A.SALESTOREPROINST_ID = " + _SALESTOREPROINST.SALESTOREPROINST_ID;
-                            GOODSDELIVERBusiness.ExecuteNonQuery(s, null);
+                            GOODSDELIVERBusiness.ExecuteNonQuery(sql, null);
                         }
                     }
                 }
@@ -269,18 +269,18 @@ namespace SuperMap.RealEstate.SaleStore.Plugins
                 //门店销售库存流水账                
                 new SuperMap.RealEstate.SaleStore.Storage.Business.STOCKLOG(_SALESTOREPROINST).AddStockLog(3000, (int)_SALESTOREPROINST.SALESTOREPROINST_ID, null);
                 //8，归档 退柜商品表
-                s = "INSERT INTO SALESTORE_STORAGE.T_BACKCOMMODITY (\r\n                        BACKCOMMODITY_ID,SERVERPARTSTOCK_ID,SALESTOREPROINST_ID,COMMODITY_NAME,COMMODITY_CODE,\r\n                        COMMODITY_BARCODE,BACK_COUNT,COMMODITY_ID,BACK_DATE,SUPPLIER_ID,PURCHASE_TAXPRICE,PURCHASE_PRICE,\r\n                        BACKTAXPRICE,BACKPRICE,BACK_DESC,BACK_SELLPRICE,BACK_SELLTAXPRICE,SELLPRICE,SELLTAXPRICE,\r\n                        SERVERPART_ID,SERVERPART_NAME,SERVERPARTSHOP_ID,SHOPNAME,SUPPLIER_NAME,DUTY_PARAGRAPH,\r\n                        RTCOMMODITY_ID,RTCOMMODITY_NAME,RTCOMMODITY_BARCODE,RTCOMMODITY_RULE,\r\n                        RTCOMMODITY_CODE,RTBACK_COUNT,RTPURCHASE_TAXPRICE,RTPURCHASE_PRICE) \r\n                    SELECT BACKCOMMODITY_ID,SERVERPARTSTOCK_ID,SALESTOREPROINST_ID,COMMODITY_NAME,COMMODITY_CODE,\r\n                        COMMODITY_BARCODE,BACK_COUNT,COMMODITY_ID,BACK_DATE,SUPPLIER_ID,PURCHASE_TAXPRICE,PURCHASE_PRICE,\r\n                        BACKTAXPRICE,BACKPRICE,BACK_DESC,BACK_SELLPRICE,BACK_SELLTAXPRICE,SELLPRICE,SELLTAXPRICE,\r\n                        SERVERPART_ID,SERVERPART_NAME,SERVERPARTSHOP_ID,SHOPNAME,SUPPLIER_NAME,DUTY_PARAGRAPH,\r\n                        RTCOMMODITY_ID,RTCOMMODITY_NAME,RTCOMMODITY_BARCODE,RTCOMMODITY_RULE,\r\n                        RTCOMMODITY_CODE,RTBACK_COUNT,RTPURCHASE_TAXPRICE,RTPURCHASE_PRICE \r\n                    FROM SALESTORE_RUNNING.T_BACKCOMMODITY \r\n                    WHERE SALESTOREPROINST_ID = " + _SALESTOREPROINST.SALESTOREPROINST_ID;
+                sql = "INSERT INTO SALESTORE_STORAGE.T_BACKCOMMODITY (\r\n                        BACKCOMMODITY_ID,SERVERPARTSTOCK_ID,SALESTOREPROINST_ID,COMMODITY_NAME,COMMODITY_CODE,\r\n                        COMMODITY_BARCODE,BACK_COUNT,COMMODITY_ID,BACK_DATE,SUPPLIER_ID,PURCHASE_TAXPRICE,PURCHASE_PRICE,\r\n                        BACKTAXPRICE,BACKPRICE,BACK_DESC,BACK_SELLPRICE,BACK_SELLTAXPRICE,SELLPRICE,SELLTAXPRICE,\r\n                        SERVERPART_ID,SERVERPART_NAME,SERVERPARTSHOP_ID,SHOPNAME,SUPPLIER_NAME,DUTY_PARAGRAPH,\r\n                        RTCOMMODITY_ID,RTCOMMODITY_NAME,RTCOMMODITY_BARCODE,RTCOMMODITY_RULE,\r\n                        RTCOMMODITY_CODE,RTBACK_COUNT,RTPURCHASE_TAXPRICE,RTPURCHASE_PRICE) \r\n                    SELECT BACKCOMMODITY_ID,SERVERPARTSTOCK_ID,SALESTOREPROINST_ID,COMMODITY_NAME,COMMODITY_CODE,\r\n                        COMMODITY_BARCODE,BACK_COUNT,COMMODITY_ID,BACK_DATE,SUPPLIER_ID,PURCHASE_TAXPRICE,PURCHASE_PRICE,\r\n                        BACKTAXPRICE,BACKPRICE,BACK_DESC,BACK_SELLPRICE,BACK_SELLTAXPRICE,SELLPRICE,SELLTAXPRICE,\r\n                        SERVERPART_ID,SERVERPART_NAME,SERVERPARTSHOP_ID,SHOPNAME,SUPPLIER_NAME,DUTY_PARAGRAPH,\r\n                        RTCOMMODITY_ID,RTCOMMODITY_NAME,RTCOMMODITY_BARCODE,RTCOMMODITY_RULE,\r\n                        RTCOMMODITY_CODE,RTBACK_COUNT,RTPURCHASE_TAXPRICE,RTPURCHASE_PRICE \r\n                    FROM SALESTORE_RUNNING.T_BACKCOMMODITY \r\n                    WHERE SALESTOREPROINST_ID = " + _SALESTOREPROINST.SALESTOREPROINST_ID;
                 // Archives the return records under the named column list. The approval copy below
                 // uses SELECT *, so it relies on the running and storage T_APPROVED tables having
                 // the same columns in the same order.
-                _SALESTOREPROINST.ExecuteNonQuery(s, null);
-                s = "INSERT INTO SALESTORE_STORAGE.T_APPROVED SELECT * FROM SALESTORE_RUNNING.T_APPROVED \r\n                    WHERE SALESTOREPROINST_ID = " + _SALESTOREPROINST.SALESTOREPROINST_ID;
-                _SALESTOREPROINST.ExecuteNonQuery(s, null);
+                _SALESTOREPROINST.ExecuteNonQuery(sql, null);
+                sql = "INSERT INTO SALESTORE_STORAGE.T_APPROVED SELECT * FROM SALESTORE_RUNNING.T_APPROVED \r\n                    WHERE SALESTOREPROINST_ID = " + _SALESTOREPROINST.SALESTOREPROINST_ID;
+                _SALESTOREPROINST.ExecuteNonQuery(sql, null);
                 //9, 将流程归档、迁移
-                SuperMap.RealEstate.SaleStore.Storage.Business.SALESTOREPROINST STORAGE = new SuperMap.RealEstate.SaleStore.Storage.Business.SALESTOREPROINST(_SALESTOREPROINST);
+                SuperMap.RealEstate.SaleStore.Storage.Business.SALESTOREPROINST storageSALESTOREPROINST = new SuperMap.RealEstate.SaleStore.Storage.Business.SALESTOREPROINST(_SALESTOREPROINST);
                 _SALESTOREPROINST.ENDDATE = DateTime.Now;
-                STORAGE.CopyFrom(_SALESTOREPROINST, true);
-                STORAGE.Insert();
+                storageSALESTOREPROINST.CopyFrom(_SALESTOREPROINST, true);
+                storageSALESTOREPROINST.Insert();
                 return true;
             }
             catch (Exception E)

@@ -78,12 +78,11 @@ namespace SuperMap.RealEstate.SaleStore.Plugins
                     ErrorString = "当前流程不存在";
                     return false;
                 }
-                string tmp = "";
                 // Only completed stock checks count here, and check types 2000, 3000 and 9999 are
                 // left out of the set passed to NeedUpdateStock.
-                tmp = "WHERE CHECK_STATE = 1 AND CHECK_TYPE NOT IN (2000,3000,9999)";
+                string sql = "WHERE CHECK_STATE = 1 AND CHECK_TYPE NOT IN (2000,3000,9999)";
 
-                DataTable checkedTable = new SuperMap.RealEstate.SaleStore.Storage.Business.CHECKCOMMODITY(_SALESTOREPROINST).FillDataTable(tmp, null);
+                DataTable checkedTable = new SuperMap.RealEstate.SaleStore.Storage.Business.CHECKCOMMODITY(_SALESTOREPROINST).FillDataTable(sql, null);
                 if (checkedTable.Rows.Count > 0)
                 {
                     // The sort is applied only when rows exist, and the result is rebuilt from the
@@ -96,36 +95,36 @@ namespace SuperMap.RealEstate.SaleStore.Plugins
                 //插入T_LOSSPROFITGOODS，注意T_LOSSPROFITGOODS要使用RUNNING的数据进行Fill
                 foreach (var item in (new SuperMap.RealEstate.SaleStore.Running.Business.LOSSPROFITGOODS(_SALESTOREPROINST)).FillCollection("where SALESTOREPROINST_ID = " + _SALESTOREPROINST.SALESTOREPROINST_ID.ToString(), null))
                 {
-                    using (var el = new SuperMap.RealEstate.SaleStore.Storage.Business.SERVERPARTSTOCK(_SALESTOREPROINST))
+                    using (var SERVERPARTSTOCKBusiness = new SuperMap.RealEstate.SaleStore.Storage.Business.SERVERPARTSTOCK(_SALESTOREPROINST))
                     {
-                        el.SERVERPARTSTOCK_ID = item.SERVERPARTSTOCK_ID;
+                        SERVERPARTSTOCKBusiness.SERVERPARTSTOCK_ID = item.SERVERPARTSTOCK_ID;
                         // A goods row whose stock record no longer exists is skipped without an
                         // error, so its count never reaches stock.
-                        if (el.Select())
+                        if (SERVERPARTSTOCKBusiness.Select())
                         {
                             bool needUpdateStock = SuperMap.RealEstate.SaleStore.Storage.Business.CommonHelper.NeedUpdateStock(checkedTable,
-                                el.SERVERPART_ID.ToString(), el.SERVERPARTSHOP_ID.ToString(), item.LOSSPROFIT_DATE.Value);
+                                SERVERPARTSTOCKBusiness.SERVERPART_ID.ToString(), SERVERPARTSTOCKBusiness.SERVERPARTSHOP_ID.ToString(), item.LOSSPROFIT_DATE.Value);
 
                             // When NeedUpdateStock is false the count is not applied, but the
                             // stock row is still released below; for example, a count of -3 on a
                             // stock of 10 gives 7 only when the check allows it.
                             if (needUpdateStock)
                             {
-                                el.OVERPLUSCOUNT = el.OVERPLUSCOUNT + item.LOSSPROFIT_COUNT;
-                                el.OTHERCOUNT = el.OTHERCOUNT + item.LOSSPROFIT_COUNT;
+                                SERVERPARTSTOCKBusiness.OVERPLUSCOUNT = SERVERPARTSTOCKBusiness.OVERPLUSCOUNT + item.LOSSPROFIT_COUNT;
+                                SERVERPARTSTOCKBusiness.OTHERCOUNT = SERVERPARTSTOCKBusiness.OTHERCOUNT + item.LOSSPROFIT_COUNT;
                             }
 
                             // Every selected stock row is set back to state 1000, whether or not
                             // its count changed.
-                            el.OPERATE_STATE = 1000;
-                            el.Update();
+                            SERVERPARTSTOCKBusiness.OPERATE_STATE = 1000;
+                            SERVERPARTSTOCKBusiness.Update();
                         }
                     }
                 }
 
                 // The column list is written out so the copy stays correct whatever the column
                 // order of the two goods tables.
-                tmp = @"INSERT INTO SALESTORE_STORAGE.T_LOSSPROFITGOODS (
+                sql = @"INSERT INTO SALESTORE_STORAGE.T_LOSSPROFITGOODS (
                         LOSSPROFITGOODS_ID,SERVERPARTSTOCK_ID,SALESTOREPROINST_ID,COMMODITY_ID,COMMODITY_NAME,COMMODITY_CODE,
                         COMMODITY_BARCODE,LOSSPROFIT_COUNT,LOSSPROFIT_DATE,SUPPLIER_ID,SUPPLIER_NAME,PURCHASE_TAXPRICE,
                         PURCHASE_PRICE,LOSSPROFIT_TAXPRICE,LOSSPROFIT_PRICE,SELLTAXPRICE,SELLPRICE,LOSSPROFIT_SELLTAXPRICE,
@@ -137,23 +136,23 @@ namespace SuperMap.RealEstate.SaleStore.Plugins
                     FROM SALESTORE_RUNNING.T_LOSSPROFITGOODS 
                     WHERE SALESTOREPROINST_ID = " + _SALESTOREPROINST.SALESTOREPROINST_ID.ToString();
 
-                _SALESTOREPROINST.ExecuteNonQuery(tmp, null);
+                _SALESTOREPROINST.ExecuteNonQuery(sql, null);
 
                 // SELECT * depends on the running and storage approval tables having the same
                 // columns in the same order.
-                tmp = @"INSERT INTO SALESTORE_STORAGE.T_APPROVED SELECT * FROM SALESTORE_RUNNING.T_APPROVED 
+                sql = @"INSERT INTO SALESTORE_STORAGE.T_APPROVED SELECT * FROM SALESTORE_RUNNING.T_APPROVED 
                     WHERE SALESTOREPROINST_ID = " + _SALESTOREPROINST.SALESTOREPROINST_ID.ToString();
 
-                _SALESTOREPROINST.ExecuteNonQuery(tmp, null);
+                _SALESTOREPROINST.ExecuteNonQuery(sql, null);
 
                 //复制对象
-                SuperMap.RealEstate.SaleStore.Storage.Business.SALESTOREPROINST SALESTOREPROINST_storage = new SuperMap.RealEstate.SaleStore.Storage.Business.SALESTOREPROINST(_SALESTOREPROINST);
+                SuperMap.RealEstate.SaleStore.Storage.Business.SALESTOREPROINST storageSALESTOREPROINST = new SuperMap.RealEstate.SaleStore.Storage.Business.SALESTOREPROINST(_SALESTOREPROINST);
                 // ENDDATE is set on the running object before CopyFrom so that the archived
                 // process record carries the finish time.
                 _SALESTOREPROINST.ENDDATE = DateTime.Now;
-                SALESTOREPROINST_storage.CopyFrom(_SALESTOREPROINST, true);
+                storageSALESTOREPROINST.CopyFrom(_SALESTOREPROINST, true);
                 // The running rows are not deleted here; removing them is left to EndProcess.
-                SALESTOREPROINST_storage.Insert();
+                storageSALESTOREPROINST.Insert();
                 return true;
             }
             catch (Exception ex)

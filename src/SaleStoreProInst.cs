@@ -176,9 +176,9 @@ namespace SuperMap.RealEstate.SaleStore.Plugins
         public void DeleteCommonInfo(SuperMap.RealEstate.SaleStore.Running.Business.SALESTOREPROINST _SALESTOREPROINST)
         {
             //删除审批记录表
-            foreach (SuperMap.RealEstate.SaleStore.Running.Business.APPROVED tempAPPROVED in _SALESTOREPROINST.ApprovedCollection)
+            foreach (SuperMap.RealEstate.SaleStore.Running.Business.APPROVED runningAPPROVED in _SALESTOREPROINST.ApprovedCollection)
             {
-                tempAPPROVED.Delete();
+                runningAPPROVED.Delete();
             }
         }
 
@@ -189,14 +189,14 @@ namespace SuperMap.RealEstate.SaleStore.Plugins
         public void PutInStorageCommonInfo(SuperMap.RealEstate.SaleStore.Running.Business.SALESTOREPROINST _SALESTOREPROINST)
         {
             //插入审批记录表
-            SuperMap.RealEstate.SaleStore.Storage.Business.APPROVED tempAPPROVED = null;
+            SuperMap.RealEstate.SaleStore.Storage.Business.APPROVED storageAPPROVED = null;
             // Each running approval row is copied into storage under the same transaction, so the
             // insert commits or rolls back together with the rest of the process.
-            foreach (SuperMap.RealEstate.SaleStore.Running.Business.APPROVED storageAPPROVED in _SALESTOREPROINST.ApprovedCollection)
+            foreach (SuperMap.RealEstate.SaleStore.Running.Business.APPROVED runningAPPROVED in _SALESTOREPROINST.ApprovedCollection)
             {
-                tempAPPROVED = new SuperMap.RealEstate.SaleStore.Storage.Business.APPROVED(_SALESTOREPROINST.Transaction);
-                tempAPPROVED.CopyFrom(storageAPPROVED, true);
-                tempAPPROVED.Insert();
+                storageAPPROVED = new SuperMap.RealEstate.SaleStore.Storage.Business.APPROVED(_SALESTOREPROINST.Transaction);
+                storageAPPROVED.CopyFrom(runningAPPROVED, true);
+                storageAPPROVED.Insert();
             }
         }
 
